@@ -278,7 +278,7 @@ namespace ContainerverwaltungService
         public byte[] SyncVorgaengeFile(byte[] file)
         {
             var now = DateTime.Now;
-            var tmpFileName = "Vorgaenge_" + now.Year.ToString("D4") + now.Month.ToString("D2") + now.Day.ToString("D2") + now.Hour.ToString("D2") + now.Minute.ToString("D2") + now.Second.ToString("D2") + ".json";
+            var tmpFileName = "Vorgaenge_" + now.Year.ToString("D4") + now.Month.ToString("D2") + now.Day.ToString("D2") + now.Hour.ToString("D2") + now.Minute.ToString("D2") + now.Second.ToString("D2") + "_" + Guid.NewGuid().ToString("N") + ".json";
             System.IO.File.WriteAllBytes(System.IO.Path.Combine(Global._vorgaengeFilePath, tmpFileName), file);
             using (var stream = System.IO.File.OpenRead(System.IO.Path.Combine(Global._vorgaengeFilePath, tmpFileName)))
             {

@@ -101,7 +101,7 @@ namespace ContainerverwaltungService
                         }
                         else
                         {
-                            milisecondsTillRun = (nextRun - DateTime.Now).TotalMilliseconds;
+                            milisecondsTillRun = 1000;
                         }
                     }
                     else
@@ -141,6 +141,9 @@ namespace ContainerverwaltungService
             _timer.Stop();
             Utils.Logger.LogMessage("Starte Rechnungslauf", _logsFilePath);
             RechnungslaufHelper.RunRechnungslauf(ConnString, Settings.RechnungslaufPfad);
+            Settings.RechnungslaufLastRun = DateTime.Now;
+            _timer.Dispose();
+            _timer = null;
             SheduleRechnungslauf();
         }
 

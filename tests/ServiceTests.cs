@@ -166,10 +166,12 @@ public class ServiceTests : Global
     {
         var service = Starte();
         Directory.CreateDirectory("Vorgaenge");
+        var vorher = Directory.GetFiles("Vorgaenge");
         var datei = new byte[] { 1, 2, 3 };
         var hash = service.SyncVorgaengeFile(datei);
-        var gespeichert = Directory.GetFiles("Vorgaenge").OrderBy(File.GetLastWriteTime).Last();
-        Assert.Equal(datei, File.ReadAllBytes(gespeichert));
+        service.SyncVorgaengeFile(new byte[] { 4 }); // in derselben Sekunde: eigene Datei
+        var gespeichert = Directory.GetFiles("Vorgaenge").Except(vorher).Select(File.ReadAllBytes).OrderBy(i => i.Length);
+        Assert.Equal(new[] { new byte[] { 4 }, datei }, gespeichert);
         Assert.Equal(System.Security.Cryptography.SHA256.Create().ComputeHash(datei), hash);
     }
 
@@ -177,9 +179,9 @@ public class ServiceTests : Global
     public void RechnungslaufSchreibtRechnungenJeKunde()
     {
         var pfad = Path.Combine(ordner, "Rechnungen" + Guid.NewGuid());
-        var service = Starte("UPDATE Settings SET RechnungslaufTag = strftime('%w', 'now', 'localtime'), RechnungslaufZeit = '00:00:00', RechnungslaufLastRun = '2020-01-01 00:00:00', RechnungslaufPfad = '" + pfad + "';");
+        var service = Starte("UPDATE Settings SET RechnungslaufTag = strftime('%w', 'now', 'localtime'), RechnungslaufZeit = '00:00:00', RechnungslaufLastRun = NULL, RechnungslaufPfad = '" + pfad + "';");
         service.ScheduleRechnungslauf();
-        for (var i = 0; i < 100 && new DateTime(2020, 1, 1).Equals(Sql("SELECT RechnungslaufLastRun FROM Settings")); i++)
+        for (var i = 0; i < 100 && DBNull.Value.Equals(Sql("SELECT RechnungslaufLastRun FROM Settings")); i++)
         {
             System.Threading.Thread.Sleep(100);
         }
@@ -189,5 +191,14 @@ public class ServiceTests : Global
         File.Delete(rechnung);
         Daten.Helpers.RechnungslaufHelper.RunRechnungslauf(ConnString, pfad);
         Assert.Empty(Directory.GetFiles(pfad));
+        // nach dem Lauf plant der Dienst den Lauf der nächsten Woche
+        var log = "";
+        for (var i = 0; i < 50 && !log.Contains("06Tage"); i++)
+        {
+            System.Threading.Thread.Sleep(100);
+            log = File.ReadAllText(Directory.GetFiles("Logs").Single());
+            log = log.Substring(log.LastIndexOf("Starte Rechnungslauf"));
+        }
+        Assert.Contains("Start Timer - Rechnungslauf wird in 06Tage", log);
     }
 }
