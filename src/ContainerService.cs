@@ -82,20 +82,20 @@ namespace ContainerverwaltungService
 
         public List<Daten.WebModels.WebAnschrift> GetAnschriftenList()
         {
-            var WebAnschrift = new List<Daten.WebModels.WebAnschrift>();
+            var webAnschriften = new List<Daten.WebModels.WebAnschrift>();
 
             using (var entities = new Daten.ContainerverwaltungEntities())
             {
                 entities.Database.Connection.ConnectionString = Global.ConnString;
 
-                WebAnschrift = entities.Anschrift
+                webAnschriften = entities.Anschrift
                     .Include("Kunde")
                     .Where(i => !i.Inaktiv && i.IsLieferanschrift)
                     .ToList()
                     .ConvertAll(new Converter<Daten.Anschrift, Daten.WebModels.WebAnschrift>(AnschriftToWebAnschriftConverter));
             }
 
-            return WebAnschrift;
+            return webAnschriften;
         }
 
         Daten.WebModels.WebAnschrift AnschriftToWebAnschriftConverter(Daten.Anschrift input)
@@ -150,20 +150,20 @@ namespace ContainerverwaltungService
 
         public List<Daten.WebModels.WebTour> GetTourenList()
         {
-            var WebTour = new List<Daten.WebModels.WebTour>();
+            var webTouren = new List<Daten.WebModels.WebTour>();
 
             using (var entities = new Daten.ContainerverwaltungEntities())
             {
                 entities.Database.Connection.ConnectionString = Global.ConnString;
 
                 var now = DateTime.Now.Date.AddDays(-1); // Am Abbend den Abholungsvorgang bearbeiten!
-                WebTour = entities.Tour
+                webTouren = entities.Tour
                     .Where(i => System.Data.Entity.DbFunctions.TruncateTime(i.Datum) >= now.Date)
                     .ToList()
                     .ConvertAll(new Converter<Daten.Tour, Daten.WebModels.WebTour>(TourToWebTourConverter));
             }
 
-            return WebTour;
+            return webTouren;
         }
 
         Daten.WebModels.WebTour TourToWebTourConverter(Daten.Tour input)
