@@ -92,7 +92,7 @@ namespace ContainerverwaltungService
                     .Include("Kunde")
                     .Where(i => !i.Inaktiv && i.IsLieferanschrift)
                     .ToList()
-                    .ConvertAll(new Converter<Daten.Anschrift, Daten.WebModels.WebAnschrift>(AnschriftToWebAnschriftConverter));
+                    .ConvertAll(AnschriftToWebAnschriftConverter);
             }
 
             return webAnschriften;
@@ -115,7 +115,7 @@ namespace ContainerverwaltungService
                     .Include("Anschrift.Kunde")
                     .Where(i => i.TourID != null)
                     .ToList()
-                    .ConvertAll(new Converter<Daten.Anforderung, Daten.WebModels.WebAnforderung>(AnforderungToWebAnforderungConverter));
+                    .ConvertAll(AnforderungToWebAnforderungConverter);
             }
 
             return webAnforderungen;
@@ -137,7 +137,7 @@ namespace ContainerverwaltungService
                 webWiederkehrendeAnforderungen = entities.WiederkehrendeAnforderung
                     .Include("Anschrift.Kunde")
                     .ToList()
-                    .ConvertAll(new Converter<Daten.WiederkehrendeAnforderung, Daten.WebModels.WebWiederkehrendeAnforderung>(WiederkehrendeAnforderungToWebWiederkehrendeAnforderungConverter));
+                    .ConvertAll(WiederkehrendeAnforderungToWebWiederkehrendeAnforderungConverter);
             }
 
             return webWiederkehrendeAnforderungen;
@@ -160,7 +160,7 @@ namespace ContainerverwaltungService
                 webTouren = entities.Tour
                     .Where(i => System.Data.Entity.DbFunctions.TruncateTime(i.Datum) >= now.Date)
                     .ToList()
-                    .ConvertAll(new Converter<Daten.Tour, Daten.WebModels.WebTour>(TourToWebTourConverter));
+                    .ConvertAll(TourToWebTourConverter);
             }
 
             return webTouren;
