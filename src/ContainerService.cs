@@ -347,7 +347,7 @@ namespace ContainerverwaltungService
 
         public void ScheduleRechnungslauf()
         {
-            Global.SheduleRechnungslauf();
+            Global.ScheduleRechnungslauf();
         }
     }
 }

@@ -64,7 +64,7 @@ namespace ContainerverwaltungService
         }
         static System.Timers.Timer _timer;
         static bool _isRLTimerAktiv;
-        public static void SheduleRechnungslauf()
+        public static void ScheduleRechnungslauf()
         {
             if (_timer == null)
             {
@@ -144,7 +144,7 @@ namespace ContainerverwaltungService
             Settings.RechnungslaufLastRun = DateTime.Now;
             _timer.Dispose();
             _timer = null;
-            SheduleRechnungslauf();
+            ScheduleRechnungslauf();
         }
 
         private void InitWS()
